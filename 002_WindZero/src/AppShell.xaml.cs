@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+
+namespace WindZero
+{
+    public partial class AppShell : Xamarin.Forms.Shell
+    {
+        /// <summary>
+        /// Builds the six-tab shell; tab colours come from the shared BaseStyle.
+        /// </summary>
+        public AppShell()
+        {
+            // Must run first: loads the XAML tabs and styles.
+            InitializeComponent();            
+        }
+    }
+}
