@@ -5,7 +5,7 @@ namespace WindZero
     public partial class AppShell : Xamarin.Forms.Shell
     {
         /// <summary>
-        /// Builds the six-tab shell; tab colours come from the shared BaseStyle.
+        /// Builds the seven-tab shell; tab colours come from the shared BaseStyle.
         /// </summary>
         public AppShell()
         {

@@ -785,14 +785,17 @@ namespace WindZero.Views
 
         async void Mtr1_Tapped(System.Object sender, EventArgs args)
         {
+            await Shell.Current.GoToAsync("meterdetails");
         }
 
         async void Mtr2_Tapped(System.Object sender, EventArgs args)
         {
+            await Shell.Current.GoToAsync("meterdetails");
         }
 
         async void Mtr3_Tapped(System.Object sender, EventArgs args)
         {
+            await Shell.Current.GoToAsync("meterdetails");
         }
 
 		//Exports the meters' history data to a file
