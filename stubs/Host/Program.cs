@@ -5,6 +5,7 @@
 //   tab NAME            the tab bar
 //   tap NAME            a button, a switch or a tapped view, by x:Name
 //   type NAME TEXT      an Entry (then Completed), or a numeric box's value
+//   edit NAME TEXT      an Entry, left without Completed
 //   pick NAME ITEM      a Picker or a combo box
 //   answer BUTTON       the open alert
 //   back                the back button
@@ -24,6 +25,8 @@ namespace WindZero.Host
     {
         static int Main()
         {
+            // The app's documents folder (profiles, targets, history) exists on a phone.
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
             var loop = new MainLoop();
             Xamarin.Essentials.Platform.Init(loop, new Xamarin.Essentials.DisplayInfo(PhoneInfo.PixelWidth, PhoneInfo.PixelHeight, PhoneInfo.Density));
             Device.PlatformServices = new PlatformServices(loop);

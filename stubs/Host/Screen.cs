@@ -91,7 +91,7 @@ namespace WindZero.Host
         }
 
         /// <summary>
-        /// One typed touch: tab, tap, type, pick, answer, back or show.
+        /// One typed touch: tab, tap, type, edit, pick, answer, back or show.
         /// </summary>
         public void Do(string line)
         {
@@ -131,6 +131,7 @@ namespace WindZero.Host
                     break;
                 case "tap":
                 case "type":
+                case "edit":
                 case "pick":
                     Refresh();
                     if (!named.TryGetValue(name, out Element element))
@@ -164,6 +165,9 @@ namespace WindZero.Host
                     entry.Text = text;
                     entry.SendCompleted();
                     return true;
+                case "edit" when element is Entry entry:
+                    entry.Text = text;
+                    return true;
                 case "type" when element is SfNumericTextBox box:
                     box.Value = text;
                     return true;
@@ -181,23 +185,25 @@ namespace WindZero.Host
         }
 
         /// <summary>
-        /// Prints the tab bar, the page title and each named control with what it shows.
+        /// Prints the tab bar, the page title and each named control with what it shows, in
+        /// screen order: top to bottom, then left to right.
         /// </summary>
         void Show()
         {
             ShellItem bar = shell.CurrentItem;
             Console.WriteLine("TABS " + string.Join(" | ", bar.Items.Select(s => s == bar.CurrentItem ? "[" + s.Title + "]" : s.Title)));
             Console.WriteLine($"PAGE {shown.Title}");
-            ShowTree(shown, named.ToDictionary(pair => pair.Value, pair => pair.Key));
+            foreach (var pair in named.OrderBy(pair => Math.Round(ScreenPosition(pair.Value).Y)).ThenBy(pair => ScreenPosition(pair.Value).X))
+                Console.WriteLine($"  {pair.Key}: {Describe(pair.Value)}");
             Console.WriteLine("END");
         }
 
-        static void ShowTree(Element element, Dictionary<Element, string> names)
+        static Point ScreenPosition(Element element)
         {
-            if (names.TryGetValue(element, out string name))
-                Console.WriteLine($"  {name}: {Describe(element)}");
-            foreach (Element child in ((IElementController)element).LogicalChildren)
-                ShowTree(child, names);
+            var position = new Point();
+            for (; element is VisualElement visual; element = element.Parent)
+                position = position.Offset(visual.X, visual.Y);
+            return position;
         }
 
         static string Describe(Element element)

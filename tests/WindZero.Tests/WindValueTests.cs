@@ -1,0 +1,78 @@
+using System.Globalization;
+using System.Linq;
+using Xunit;
+
+namespace WindZero.Tests
+{
+    public class WindValueTests
+    {
+        static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
+
+        [Fact]
+        public void WindValue_ShowsDriftMinMaxElevationAndVelocity()
+        {
+            // A steady 10 mph crosswind, then 20 mph.
+            string[] frames = Phone.Repeat(40, Phone.Binary(7, 90, 1000)).Concat(Phone.Repeat(200, Phone.Binary(7, 90, 2000))).ToArray();
+            using (var phone = new Phone().WithReceiver(frames))
+            {
+                string output = phone.Run("wait 1.5", "tab Wind Value", "wait 7", "show");
+
+                var screen = Phone.Screen(output);
+                double drift = Number(screen["AvgFilDrift"]);
+                Assert.True(drift > 0);
+                Assert.True(Number(screen["MinAppSpd"]) < Number(screen["MaxAppSpd"]));
+                Assert.InRange(drift, Number(screen["MinAppSpd"]), Number(screen["MaxAppSpd"]));
+                Assert.True(Number(screen["Drop"]) > 0);
+                Assert.True(Number(screen["Velocity"]) > 0);
+                Assert.Equal("1000", screen["Range"]);
+            }
+        }
+
+        [Fact]
+        public void MilsAreMoaOver3Point44_AndAShorterRangeDropsLessAtHigherVelocity()
+        {
+            using (var phone = new Phone().WithReceiver(Phone.Repeat(300, Phone.Binary(7, 90, 1000))))
+            {
+                string output = phone.Run("wait 1", "tab Wind Value", "wait 2.5", "show",
+                    "pick DriftUnits MIL", "wait 2", "show", "pick DriftUnits MOA", "type Range 500", "wait 2", "show");
+
+                var moa = Phone.Screen(output, 0);
+                var mil = Phone.Screen(output, 1);
+                var near = Phone.Screen(output, 2);
+                Assert.Equal("MIL", mil["Units"]);
+                Assert.InRange(Number(mil["AvgFilDrift"]), Number(moa["AvgFilDrift"]) / 3.44 - 0.1, Number(moa["AvgFilDrift"]) / 3.44 + 0.1);
+                Assert.True(Number(near["Drop"]) < Number(moa["Drop"]));
+                Assert.True(Number(near["Velocity"]) > Number(moa["Velocity"]));
+            }
+        }
+
+        [Fact]
+        public void ChoosingATarget_PutsItsRangeAngleAndInclinationIntoTheProfile()
+        {
+            using (var phone = new Phone())
+            {
+                string output = phone.Run("answer OK", "tab Targets", "pick TargetComboBox 2", "type Range 400", "type Angle 30", "type Inclination 5",
+                    "tab Wind Value", "wait 2.5", "show", "pick TargetComboBox 1", "pick TargetComboBox 2", "wait 2", "show");
+
+                var before = Phone.Screen(output, 0);
+                var after = Phone.Screen(output, 1);
+                Assert.Equal(new[] { "2", "1000" }, new[] { before["TargetComboBox"], before["Range"] });
+                Assert.Equal(new[] { "Target 2", "400", "30", "5" }, new[] { after["TargetName"], after["Range"], after["Angle"], after["Inclination"] });
+                Assert.True(Number(after["Velocity"]) > Number(before["Velocity"]));
+            }
+        }
+
+        [Fact]
+        public void TheBracketWindow_IsSavedAndReadAgainAtTheNextStart()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Run("answer OK", "tab Wind Value", "pick MaxMin 60");
+                string output = phone.Run("answer OK", "tab Wind Value", "show");
+
+                Assert.Equal("60", phone.Preference("Window Length"));
+                Assert.Equal("60", Phone.Screen(output)["MaxMin"]);
+            }
+        }
+    }
+}
