@@ -98,6 +98,15 @@ namespace WindZero.Tests
         }
 
         /// <summary>
+        /// The pixels of a canvas PNG's left columns, row by row.
+        /// </summary>
+        public SKColor[] LeftColumns(string canvas, int width)
+        {
+            using (SKBitmap bitmap = SKBitmap.Decode(Path.Combine(Canvases, canvas + ".png")))
+                return Enumerable.Range(0, bitmap.Height).SelectMany(y => Enumerable.Range(0, width).Select(x => bitmap.GetPixel(x, y))).ToArray();
+        }
+
+        /// <summary>
         /// A binary frame: '#', RSSI, meter id, direction, speed in hundredths, battery in tenths
         /// of a volt, a spare byte, the xor of bytes 0-9, a spare byte.
         /// </summary>

@@ -21,6 +21,20 @@ namespace WindZero.Tests
         }
 
         [Fact]
+        public void ANewMaxWindSpeed_RescalesTheWindMetersCharts()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Run("answer OK", "wait 2.5", "tab Settings", "type MaxWindSpeed 30", "tab Wind Meters", "wait 2.5");
+                var rescaled = phone.LeftColumns("WAppSpdChrt", 60);
+                phone.Run("answer OK", "wait 2.5");
+
+                Assert.Equal("30", phone.Preference("Max Wind Speed"));
+                Assert.Equal(phone.LeftColumns("WAppSpdChrt", 60), rescaled);
+            }
+        }
+
+        [Fact]
         public void AnUnconfirmedReceiverId_IsKeptOrDiscardedOnLeaving()
         {
             using (var phone = new Phone())
