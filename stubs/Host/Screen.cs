@@ -193,14 +193,26 @@ namespace WindZero.Host
             ShellItem bar = shell.CurrentItem;
             Console.WriteLine("TABS " + string.Join(" | ", bar.Items.Select(s => s == bar.CurrentItem ? "[" + s.Title + "]" : s.Title)));
             Console.WriteLine($"PAGE {shown.Title}");
-            foreach (var pair in named.OrderBy(pair => Math.Round(ScreenPosition(pair.Value).Y)).ThenBy(pair => ScreenPosition(pair.Value).X))
+            // Controls whose middles are within a few units of a row's first control share its row.
+            var rows = new List<List<KeyValuePair<string, Element>>>();
+            double rowMiddle = double.MinValue;
+            foreach (var pair in named.OrderBy(pair => Middle(pair.Value).Y))
+            {
+                if (Middle(pair.Value).Y - rowMiddle > 8)
+                {
+                    rows.Add(new List<KeyValuePair<string, Element>>());
+                    rowMiddle = Middle(pair.Value).Y;
+                }
+                rows[rows.Count - 1].Add(pair);
+            }
+            foreach (var pair in rows.SelectMany(row => row.OrderBy(pair => Middle(pair.Value).X)))
                 Console.WriteLine($"  {pair.Key}: {Describe(pair.Value)}");
             Console.WriteLine("END");
         }
 
-        static Point ScreenPosition(Element element)
+        static Point Middle(Element element)
         {
-            var position = new Point();
+            var position = element is VisualElement shown ? new Point(shown.Width / 2, shown.Height / 2) : new Point();
             for (; element is VisualElement visual; element = element.Parent)
                 position = position.Offset(visual.X, visual.Y);
             return position;
