@@ -63,6 +63,21 @@ namespace WindZero.Tests
         }
 
         [Fact]
+        public void WithWindZones_TheZoneMeterIsUsedInsteadOfTheAverage()
+        {
+            // Meter 7 at 10 mph and meter 8 at 20 mph: the average is 15 mph, zone 1 takes meter 8.
+            using (var phone = new Phone().WithReceiver(Phone.Repeat(300, Phone.Binary(7, 90, 1000), Phone.Binary(8, 90, 2000))))
+            {
+                string output = phone.Run("wait 1", "tab Wind Value", "wait 2.5", "show",
+                    "tab Profiles", "tap WindZones", "type Zone1Meter 8", "tab Wind Value", "wait 2.5", "show");
+
+                double average = Number(Phone.Screen(output, 0)["AvgFilDrift"]);
+                double zone = Number(Phone.Screen(output, 1)["AvgFilDrift"]);
+                Assert.True(zone > average + 0.5);
+            }
+        }
+
+        [Fact]
         public void TheBracketWindow_IsSavedAndReadAgainAtTheNextStart()
         {
             using (var phone = new Phone())
