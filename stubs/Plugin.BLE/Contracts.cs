@@ -15,17 +15,14 @@ namespace Plugin.BLE.Abstractions
         Limited
     }
 
+    /// <summary>
+    /// The stand-in receiver connects the same way whatever is asked.
+    /// </summary>
     public struct ConnectParameters
     {
         public ConnectParameters(bool autoConnect = false, bool forceBleTransport = false)
         {
-            AutoConnect = autoConnect;
-            ForceBleTransport = forceBleTransport;
         }
-
-        public bool AutoConnect { get; }
-
-        public bool ForceBleTransport { get; }
     }
 }
 
@@ -64,15 +61,11 @@ namespace Plugin.BLE.Abstractions.Contracts
 
     public interface IService
     {
-        Guid Id { get; }
-
         Task<ICharacteristic> GetCharacteristicAsync(Guid id);
     }
 
     public interface ICharacteristic
     {
-        Guid Id { get; }
-
         byte[] Value { get; }
 
         event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
@@ -86,7 +79,6 @@ namespace Plugin.BLE.Abstractions.Contracts
 
     public interface IDescriptor
     {
-        Guid Id { get; }
     }
 }
 
@@ -101,7 +93,6 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
     public class DeviceErrorEventArgs : DeviceEventArgs
     {
-        public string ErrorMessage { get; set; }
     }
 
     public class CharacteristicUpdatedEventArgs : System.EventArgs

@@ -44,7 +44,10 @@ namespace Plugin.BLE
 
         public event EventHandler<DeviceEventArgs> DeviceDiscovered;
         public event EventHandler<DeviceEventArgs> DeviceDisconnected;
-        public event EventHandler<DeviceErrorEventArgs> DeviceConnectionLost;
+        /// <summary>
+        /// The stand-in's link is only dropped (DeviceDisconnected), never lost in error.
+        /// </summary>
+        public event EventHandler<DeviceErrorEventArgs> DeviceConnectionLost { add { } remove { } }
 
         public IReadOnlyList<IDevice> ConnectedDevices =>
             receiver != null && receiver.State == DeviceState.Connected ? new IDevice[] { receiver } : new IDevice[0];
@@ -141,10 +144,6 @@ namespace Plugin.BLE
         public byte[] Value { get; private set; } = new byte[0];
 
         public event EventHandler<CharacteristicUpdatedEventArgs> ValueUpdated;
-
-        Guid IService.Id => UartServiceId;
-
-        Guid ICharacteristic.Id => ReceiveId;
 
         public Task<ICharacteristic> GetCharacteristicAsync(Guid id)
             => Task.FromResult<ICharacteristic>(id == ReceiveId ? this : null);

@@ -25,8 +25,6 @@ namespace WindZero.Views
         {
             InitializeComponent();
             profiles = bCalc.getProfiles();
-
-            ProfileComboBox.SelectedIndex = bCalc.getCurrentProfile();
         }
 
         protected override void OnAppearing()
