@@ -39,6 +39,8 @@ namespace WindZero.Host
             loop.Post(_ => screen.Start(), null);
             var reader = new Thread(() =>
             {
+                // Touches begin once the app has started.
+                loop.Send(_ => { }, null);
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {

@@ -48,7 +48,7 @@ namespace WindZero.Tests
             kept[11] = 0xFF;
             using (var phone = new Phone().WithReceiver(Phone.Hex(aborted, kept), Phone.Hex(kept)))
             {
-                string output = phone.Run("wait 2.5", "show");
+                string output = phone.Run("wait 3", "show");
 
                 Assert.Equal("Meter 8", Phone.Screen(output)["Mtr1Name"]);
                 Assert.Equal("Meter ", Phone.Screen(output)["Mtr2Name"]);
@@ -62,7 +62,7 @@ namespace WindZero.Tests
             byte[] split = Phone.BinaryFrame(9, 90, 1000);
             using (var phone = new Phone().WithReceiver(two, Phone.Hex(split.Take(5).ToArray()), Phone.Hex(split.Skip(5).ToArray())))
             {
-                string output = phone.Run("wait 2.5", "show");
+                string output = phone.Run("wait 3", "show");
 
                 var meters = Phone.Screen(output);
                 Assert.Equal(new[] { "Meter 7", "Meter 8", "Meter 9" }, new[] { meters["Mtr1Name"], meters["Mtr2Name"], meters["Mtr3Name"] });
