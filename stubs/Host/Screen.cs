@@ -99,6 +99,8 @@ namespace WindZero.Host
             string command = words.Length > 0 ? words[0] : "";
             string name = words.Length > 1 ? words[1] : "";
             string text = words.Length > 2 ? words[2] : "";
+            // What follows the command: a tab's title or an alert's button.
+            string rest = line.Substring(command.Length).Trim();
             switch (command)
             {
                 case "show":
@@ -107,9 +109,9 @@ namespace WindZero.Host
                     return;
                 case "tab":
                     ShellItem bar = shell.CurrentItem;
-                    ShellSection section = bar.Items.FirstOrDefault(s => s.Title == (name + " " + text).Trim());
+                    ShellSection section = bar.Items.FirstOrDefault(s => s.Title == rest);
                     if (section == null)
-                        Console.WriteLine("no tab " + (name + " " + text).Trim());
+                        Console.WriteLine("no tab " + rest);
                     else
                         bar.CurrentItem = section;
                     break;
@@ -120,14 +122,14 @@ namespace WindZero.Host
                         Console.WriteLine("nothing to go back to");
                     break;
                 case "answer":
-                    AlertArguments alert = alerts.FirstOrDefault(a => a.Accept == (name + " " + text).Trim() || a.Cancel == (name + " " + text).Trim());
+                    AlertArguments alert = alerts.FirstOrDefault(a => a.Accept == rest || a.Cancel == rest);
                     if (alert == null)
                     {
-                        Console.WriteLine("no alert with " + (name + " " + text).Trim());
+                        Console.WriteLine("no alert with " + rest);
                         break;
                     }
                     alerts.Remove(alert);
-                    alert.SetResult(alert.Accept == (name + " " + text).Trim());
+                    alert.SetResult(alert.Accept == rest);
                     break;
                 case "tap":
                 case "type":
