@@ -59,12 +59,13 @@ namespace SkiaSharp.Views.Forms
         }
 
         /// <summary>
-        /// A new size is drawn at once, as the phone redraws a view that was laid out again.
+        /// A new size is drawn next on the main thread, after the SizeChanged handlers, as the
+        /// phone redraws a view that was laid out again.
         /// </summary>
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
-            InvalidateSurface();
+            Device.BeginInvokeOnMainThread(InvalidateSurface);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Linq;
+using SkiaSharp;
 using Xunit;
 
 namespace WindZero.Tests
@@ -25,6 +26,7 @@ namespace WindZero.Tests
                 Assert.True(Number(screen["Drop"]) > 0);
                 Assert.True(Number(screen["Velocity"]) > 0);
                 Assert.Equal("1000", screen["Range"]);
+                Assert.True(phone.Pixels("HoldsChrt", SKColors.WhiteSmoke) > 0);
             }
         }
 

@@ -54,6 +54,7 @@ namespace WindZero.Views
             int drange;
             Int32.TryParse(Preferences.Get("Drift Range", "15"), out drange);
             hchart.ymax = drange;
+            HoldsChrt.SizeChanged += HoldsChrt_SizeChanged;
 
             displayUpdate = true;
             DriftUnits.SelectedIndex = du;
@@ -110,6 +111,13 @@ namespace WindZero.Views
                 HoldsChrt.InvalidateSurface();
                 await Task.Delay(TimeSpan.FromSeconds(2));
             }
+        }
+
+        void HoldsChrt_SizeChanged(object sender, EventArgs e)
+        {
+            // A new size gives a new, blank surface: the chart is set up and drawn whole again.
+            hchart.init = false;
+            hchart.UpdateBkgd();
         }
 
         void HoldsChrt_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
