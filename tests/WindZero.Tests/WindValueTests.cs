@@ -54,13 +54,13 @@ namespace WindZero.Tests
             using (var phone = new Phone())
             {
                 string output = phone.Run("answer OK", "tab Targets", "pick TargetComboBox 2", "type Range 400", "type Angle 30", "type Inclination 5",
-                    "tab Wind Value", "wait 2.5", "show", "pick TargetComboBox 1", "pick TargetComboBox 2", "wait 2", "show");
+                    "tab Wind Value", "wait 2.5", "show", "pick TargetComboBox 1", "wait 2", "show");
 
-                var before = Phone.Screen(output, 0);
-                var after = Phone.Screen(output, 1);
-                Assert.Equal(new[] { "2", "1000" }, new[] { before["TargetComboBox"], before["Range"] });
-                Assert.Equal(new[] { "Target 2", "400", "30", "5" }, new[] { after["TargetName"], after["Range"], after["Angle"], after["Inclination"] });
-                Assert.True(Number(after["Velocity"]) > Number(before["Velocity"]));
+                var second = Phone.Screen(output, 0);
+                var first = Phone.Screen(output, 1);
+                Assert.Equal(new[] { "2", "Target 2", "400", "30", "5" }, new[] { second["TargetComboBox"], second["TargetName"], second["Range"], second["Angle"], second["Inclination"] });
+                Assert.Equal(new[] { "Target 1", "100" }, new[] { first["TargetName"], first["Range"] });
+                Assert.True(Number(first["Velocity"]) > Number(second["Velocity"]));
             }
         }
 

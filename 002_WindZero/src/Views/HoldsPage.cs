@@ -42,6 +42,11 @@ namespace WindZero.Views
         /// </summary>
         int du = 0;
         double drift, dmin, dmax;
+        /// <summary>
+        /// The target whose range, angle and inclination were last put into the profile; the first
+        /// target, current at start, counts as applied.
+        /// </summary>
+        int appliedTarget = 0;
 
         public HoldsPage()
         {
@@ -67,6 +72,8 @@ namespace WindZero.Views
             base.OnAppearing();
             pageIsActive = true;
             // Profile and target may have been changed on their own tabs.
+            if (bCalc.getCurrentTarget() != appliedTarget)
+                ApplyTarget(bCalc.getCurrentTarget());
             UpdateData();
             hchart.UpdateBkgd();
             AnimationLoop();
@@ -137,21 +144,26 @@ namespace WindZero.Views
             UpdateData();
         }
 
-        /// <summary>
-        /// The chosen target's range, angle and inclination go into the current profile.
-        /// </summary>
         void TargetComboBox_SelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
             if (displayUpdate || e.Value == null)
                 return;
-            int t = Int32.Parse(e.Value.ToString()) - 1;
+            ApplyTarget(Int32.Parse(e.Value.ToString()) - 1);
+            UpdateData();
+        }
+
+        /// <summary>
+        /// Makes target t current and puts its range, angle and inclination into the current profile.
+        /// </summary>
+        void ApplyTarget(int t)
+        {
             bCalc.setCurrentTarget(t);
             BallisticsCalculator.Target target = bCalc.getTargets()[t];
             int p = bCalc.getCurrentProfile();
             bCalc.setCurrentRange(target.range);
             profiles[p].angle = target.angle;
             profiles[p].lookAngle = target.inclination;
-            UpdateData();
+            appliedTarget = t;
         }
 
         void Range_ValueChanged(object sender, ValueEventArgs e)

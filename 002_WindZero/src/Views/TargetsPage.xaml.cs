@@ -23,6 +23,7 @@ namespace WindZero.Views
         {
             InitializeComponent();
             targets = bCalc.getTargets();
+            curTarg = bCalc.getCurrentTarget();
 
             TargetComboBox.SelectedIndex = curTarg;
         }
@@ -55,6 +56,7 @@ namespace WindZero.Views
                 // The current target is read back from the service, so a choice made elsewhere is
                 // reflected here.
                 curTarg = bCalc.getCurrentTarget();
+                TargetComboBox.SelectedIndex = curTarg;
                 TargetName.Text =  targets[curTarg].targetName;
                 Range.Value = targets[curTarg].range;
                 Angle.Value = targets[curTarg].angle;
@@ -143,7 +145,7 @@ namespace WindZero.Views
 
         void TargetComboBox_SelectionChanged( object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
-            if (e.Value != null)
+            if (!displayUpdate && e.Value != null)
             {
                 // The combo box shows target numbers counting from 1, so the text is parsed and
                 // shifted to a 0-based array index: selecting "3" makes curTarg 2.
