@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace WindZero.Tests
@@ -19,6 +21,20 @@ namespace WindZero.Tests
                 Assert.Equal("[Connected]", Phone.Screen(second)["ConnectBtn"]);
                 Assert.Equal("Meter 7", Phone.Screen(second)["Mtr1Name"]);
                 Assert.DoesNotContain("ALERT", second);
+            }
+        }
+
+        [Fact]
+        public void ConnectTappedWhileConnected_SaysAlreadyConnected_AndReadingsAreCountedOnce()
+        {
+            using (var phone = new Phone().WithReceiver(Enumerable.Range(0, 30).Select(i => Phone.Binary(21, 90, 2000 + i)).ToArray()))
+            {
+                string output = phone.Run("wait 1", "tap ConnectBtn", "answer OK", "wait 3", "tap HistBtn");
+
+                Assert.Contains("ALERT Connect Error: Already Connected [OK]", output);
+                string[] lines = File.ReadAllLines(Path.Combine(phone.Documents, "WM History.csv"));
+                Assert.True(lines.Length > 10);
+                Assert.Equal(lines.Length, lines.Distinct().Count());
             }
         }
 

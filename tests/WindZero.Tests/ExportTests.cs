@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace WindZero.Tests
@@ -17,6 +18,18 @@ namespace WindZero.Tests
                 string[] lines = File.ReadAllLines(Path.Combine(phone.Exports, "WM History"));
                 Assert.NotEmpty(lines);
                 Assert.All(lines, line => Assert.StartsWith("7,90,10.00,10.00,", line));
+            }
+        }
+
+        [Fact]
+        public void AMeterWithOneReading_IsExported_AndEachExportStartsTheFileAgain()
+        {
+            using (var phone = new Phone().WithReceiver(new[] { Phone.Binary(21, 90, 1000) }.Concat(Phone.Repeat(3, Phone.Binary(22, 90, 2000))).ToArray()))
+            {
+                phone.Run("wait 1.5", "tap HistBtn", "tap HistBtn");
+
+                string[] lines = File.ReadAllLines(Path.Combine(phone.Documents, "WM History.csv"));
+                Assert.Equal(new[] { 1, 3 }, new[] { lines.Count(line => line.StartsWith("21,")), lines.Count(line => line.StartsWith("22,")) });
             }
         }
 

@@ -150,6 +150,7 @@ namespace WindZero.Controls
             paint.Style = SKPaintStyle.Fill;
             paint.TextSize = (float)textsize;
             scanvas.DrawRect(0, 0, lftmrgn, cnvshgt, paint);
+            scanvas.DrawRect(0, 0, cnvswid, tpmrgn, paint);
             paint.Color = SKColors.SteelBlue;
             // Integer range division makes yc equal the line row drawn in the bitmap, keeping tick
             // and label aligned.

@@ -194,6 +194,7 @@ namespace WindZero.Services
 
                                 ConnectParameters cparm = new ConnectParameters(false, true);
                                 await bluetoothAdapter.ConnectToDeviceAsync(device, cparm);
+                                btDevice = device;
                                 bluetoothAdapter.DeviceDisconnected += BluetoothAdapter_DeviceDisconnected;
                                 bluetoothAdapter.DeviceConnectionLost += BluetoothAdapter_DeviceConnectionLost;
                                 await StartBTUart(device);

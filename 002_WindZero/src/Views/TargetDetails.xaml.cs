@@ -55,6 +55,11 @@ namespace WindZero.Views
 
             this.SizeChanged += OnSizeChanged;
 
+            MessagingCenter.Subscribe<SettingsPage, string>(this, "MaxWspd", (sender, e) =>
+            {
+                UpdateMaxWspd(e);
+            });
+
              // Get Drift values from shared properties
              Double v;
             // TryParse leaves v at 0 on a malformed stored value, which disables that target

@@ -756,7 +756,7 @@ namespace WindZero.Views
 		{
 			// Only titles change; the speed values and axis limits are not converted to the new
 			// unit here.
-			ws.title = "Speed - " + wmc.GetUom();
+			ws.title = "Wind Speed - " + wmc.GetUom();
 			wa.title = "Crosswind Value - " + wmc.GetUom();
 
 		}
@@ -809,15 +809,15 @@ namespace WindZero.Views
             histFileName = System.IO.Path.Combine(folderPath, "WM History.csv");
 
             //Export M1 but 0 the clear history
-            if (wm[0].CurrHistIndx > 0)
+            if (wm[0].CurrHistIndx >= 0)
             {
                 wm[0].ExportHistory(histFileName, false);
             }
-            if (wm[1].CurrHistIndx > 0)
+            if (wm[1].CurrHistIndx >= 0)
             {
                 wm[1].ExportHistory(histFileName, true);
             }
-            if (wm[2].CurrHistIndx > 0)
+            if (wm[2].CurrHistIndx >= 0)
             {
                 wm[2].ExportHistory(histFileName, true);
             }
