@@ -22,6 +22,21 @@ namespace WindZero.Tests
         }
 
         [Fact]
+        public void WhereTheDecimalMarkIsAComma_EachLineStillHasFiveFields()
+        {
+            using (var phone = new Phone().WithReceiver(Phone.Repeat(5, Phone.Binary(7, 90, 1050))))
+            {
+                phone.Settings["LANG"] = "de_DE.UTF-8";
+                phone.Run("wait 1.5", "tap HistBtn");
+
+                string[] lines = File.ReadAllLines(Path.Combine(phone.Documents, "WM History.csv"));
+                Assert.NotEmpty(lines);
+                Assert.All(lines, line => Assert.StartsWith("7,90,10.50,10.50,", line));
+                Assert.All(lines, line => Assert.Equal(5, line.Split(',').Length));
+            }
+        }
+
+        [Fact]
         public void AMeterWithOneReading_IsExported_AndEachExportStartsTheFileAgain()
         {
             using (var phone = new Phone().WithReceiver(new[] { Phone.Binary(21, 90, 1000) }.Concat(Phone.Repeat(3, Phone.Binary(22, 90, 2000))).ToArray()))

@@ -107,6 +107,11 @@ namespace WindZero.Tests
         }
 
         /// <summary>
+        /// A canvas PNG as a bitmap, for a test that measures where something is drawn.
+        /// </summary>
+        public SKBitmap Bitmap(string canvas) => SKBitmap.Decode(Path.Combine(Canvases, canvas + ".png"));
+
+        /// <summary>
         /// A binary frame: '#', RSSI, meter id, direction, speed in hundredths, battery in tenths
         /// of a volt, a spare byte, the xor of bytes 0-9, a spare byte.
         /// </summary>

@@ -33,6 +33,23 @@ namespace WindZero.Tests
         }
 
         [Fact]
+        public void SavedFilesThatCannotBeParsed_KeepTheirDefaults_AndTheOthersLoad()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Run("answer OK", "tab Profiles", "pick ProfileComboBox 2", "type ProfileName Match 308");
+                File.WriteAllText(Path.Combine(phone.Documents, "Profile0.json"), "{\"profileName\": \"Match");
+                File.WriteAllText(Path.Combine(phone.Documents, "Target0.json"), "{");
+
+                string output = phone.Run("answer OK", "tab Profiles", "show", "pick ProfileComboBox 2", "show", "tab Targets", "show");
+
+                Assert.Equal("Profile 1", Phone.Screen(output, 0)["ProfileName"]);
+                Assert.Equal("Match 308", Phone.Screen(output, 1)["ProfileName"]);
+                Assert.Equal("Target 1", Phone.Screen(output, 2)["TargetName"]);
+            }
+        }
+
+        [Fact]
         public void DragCurveTwistAndSwitches_AreSavedAsTheCalculatorNumbersThem()
         {
             using (var phone = new Phone())

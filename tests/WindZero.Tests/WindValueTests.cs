@@ -31,6 +31,22 @@ namespace WindZero.Tests
         }
 
         [Fact]
+        public void MinAndMaxMarks_AreErasedOnceMinAndMaxAreEqual()
+        {
+            using (var phone = new Phone().WithReceiver(Phone.Repeat(300, Phone.Binary(7, 90, 1000))))
+            {
+                // Min is the 0 saved before the tab's first drift, so the marks are drawn.
+                phone.Run("wait 1", "tab Wind Value", "wait 4.5");
+                int marked = phone.Pixels("HoldsChrt", SKColors.SteelBlue);
+                // After the 15 s window only the steady drift is left.
+                var screen = Phone.Screen(phone.Run("wait 1", "tab Wind Value", "wait 20", "show"));
+
+                Assert.Equal(screen["MinAppSpd"], screen["MaxAppSpd"]);
+                Assert.True(phone.Pixels("HoldsChrt", SKColors.SteelBlue) < marked, marked.ToString());
+            }
+        }
+
+        [Fact]
         public void MilsAreMoaOver3Point44_AndAShorterRangeDropsLessAtHigherVelocity()
         {
             using (var phone = new Phone().WithReceiver(Phone.Repeat(300, Phone.Binary(7, 90, 1000))))
@@ -61,6 +77,18 @@ namespace WindZero.Tests
                 Assert.Equal(new[] { "2", "Target 2", "400", "30", "5" }, new[] { second["TargetComboBox"], second["TargetName"], second["Range"], second["Angle"], second["Inclination"] });
                 Assert.Equal(new[] { "Target 1", "100" }, new[] { first["TargetName"], first["Range"] });
                 Assert.True(Number(first["Velocity"]) > Number(second["Velocity"]));
+            }
+        }
+
+        [Fact]
+        public void MetersEitherSideOfNorth_AverageTheShortWayRound()
+        {
+            // 340 and 80 average to 30, a wind from the right; a plain sum would give 210.
+            using (var phone = new Phone().WithReceiver(Phone.Repeat(300, Phone.Binary(7, 340, 2000), Phone.Binary(8, 80, 2000))))
+            {
+                string output = phone.Run("wait 1", "tab Wind Value", "wait 2.5", "show");
+
+                Assert.True(Number(Phone.Screen(output)["AvgFilDrift"]) > 0, output);
             }
         }
 

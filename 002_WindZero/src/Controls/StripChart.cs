@@ -99,7 +99,7 @@ namespace WindZero.Controls
             SKRect r = new SKRect(0,0,chrtwid,chrthgt);
             bmcanvas.DrawRect(r, paint);
             paint.Color = SKColors.White;
-            r = new SKRect(0, chrthgt, chrtwid - xstep, chrthgt + btmrgn);
+            r = new SKRect(0, chrthgt, chrtwid, chrthgt + btmrgn);
    
             bmcanvas.DrawRect(r, paint);  
             // Pixel row of the limit value: with chrthgt 200, range 0-40 and limit 20 it is 200 -

@@ -326,9 +326,9 @@ namespace WindZero.Controls
                     canvas.DrawPath(p, paint);
                     canvas.Restore();
 
-                    // Min and max marks appear only when the two differ, so a row with equal min
-                    // and max shows just the current and filtered markers.
-                    if (wmax[i] != wmin[i])
+                    // Min and max marks appear only when the two differ, so the last drawn marks
+                    // are erased whenever they differed, even if min and max are now equal.
+                    if (maxmrkr[i] != minmrkr[i])
                     {
                         canvas.Save();
                         cx = (Int32)(maxmrkr[i] / ymax * (chrtwid / 2));
@@ -341,6 +341,8 @@ namespace WindZero.Controls
                         canvas.Translate(cx, yval);
                         canvas.DrawPath(rmp, paint);
                         canvas.Restore();
+                        // Erased once; the draw below sets both again while min and max differ.
+                        minmrkr[i] = maxmrkr[i];
                     }
 
                     canvas.Save();
@@ -348,11 +350,14 @@ namespace WindZero.Controls
 
                     paint.Color = mrkrclr[i];
                     paint.Style = SKPaintStyle.Stroke;
-                    // Only the upper end is clamped, and the caller's array is changed in place;
-                    // large negative values can go past the left edge.
+                    // Both ends are clamped, and the caller's array is changed in place.
                     if (fwval[i] > ymax)
                     {
                         fwval[i] = ymax;
+                    }
+                    else if (fwval[i] < -ymax)
+                    {
+                        fwval[i] = -ymax;
                     }
                     cx = (Int32)(fwval[i] / ymax * (chrtwid / 2));
                     canvas.Translate(cx, yval);
@@ -372,6 +377,10 @@ namespace WindZero.Controls
                         {
                             wmax[i] = ymax;
                         }
+                        else if (wmax[i] < -ymax)
+                        {
+                            wmax[i] = -ymax;
+                        }
                         cx = (Int32)(wmax[i] / ymax * (chrtwid / 2));
                         canvas.Translate(cx, yval);
                         canvas.DrawPath(lmp, paint);
@@ -382,6 +391,10 @@ namespace WindZero.Controls
                         if (wmin[i] > ymax)
                         {
                             wmin[i] = ymax;
+                        }
+                        else if (wmin[i] < -ymax)
+                        {
+                            wmin[i] = -ymax;
                         }
                         cx = (Int32)(wmin[i] / ymax * (chrtwid / 2));
                         canvas.Translate(cx, yval);
@@ -396,6 +409,10 @@ namespace WindZero.Controls
                     if (wval[i] > ymax)
                     {
                         wval[i] = ymax;
+                    }
+                    else if (wval[i] < -ymax)
+                    {
+                        wval[i] = -ymax;
                     }
                     cx = (Int32)(wval[i] / ymax * (chrtwid / 2));
                     canvas.Translate(cx, yval);

@@ -339,8 +339,8 @@ namespace WindZero.Controls
             wpaint.StrokeJoin = SKStrokeJoin.Round;
 
             // The canvas is already turned by the old angle, so turning by the difference gives
-            // the new one; on the first call owindir is -1, which adds one degree.
-            canvas.RotateDegrees(windir - owindir, center.X, center.Y);
+            // the new one; on the first call (owindir -1) it has not been turned.
+            canvas.RotateDegrees(windir - Math.Max(owindir, 0), center.X, center.Y);
 
             wpaint.Style = SkiaSharp.SKPaintStyle.Stroke;
             canvas.DrawPath(tp, wpaint);
@@ -377,6 +377,7 @@ namespace WindZero.Controls
             canvas.DrawRect(x[2].X - 8, x[1].Y, x[1].X + 8, lgth, wpaint);
 
             wpaint.PathEffect = null;
+            p.Dispose();
 
             // Undoes the rotation and both clips together, so the status square below is drawn
             // unrotated.

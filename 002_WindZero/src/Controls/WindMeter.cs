@@ -1,6 +1,7 @@
 using System;
 using SkiaSharp;
 using System.IO;
+using System.Globalization;
 using WindZero.Services;
 
 namespace WindZero.Controls
@@ -106,9 +107,10 @@ namespace WindZero.Controls
 
             fwindir = data_filter * wd + (1 - data_filter) * fwindir;
 
-            // The shift above can leave the blend negative, so it is brought back into 0..360. It
-            // can also leave it above 360, which is not folded here.
+            // The shift above can leave the blend negative or above 360, so it is brought back
+            // into 0..360.
             if (fwindir < 0) fwindir = fwindir + 360;
+            if (fwindir > 360) fwindir = fwindir - 360;
             windir = (int)Decimal.Round((Decimal)fwindir);
 
             fwindspd = data_filter * wv + (1 - data_filter) * fwindspd;
@@ -327,8 +329,8 @@ namespace WindZero.Controls
         }
         
         /// <summary>
-        /// Writes one CSV line per sample, in the form id,dir,spd,aspd,time, from oldest to newest.
-        /// When append is false, the file is overwritten.
+        /// Writes one CSV line per sample, in the form id,dir,spd,aspd,time, from oldest to newest,
+        /// with a decimal point in any culture. When append is false, the file is overwritten.
         /// </summary>
         public void ExportHistory(string filename, bool append)
         {
@@ -341,13 +343,13 @@ namespace WindZero.Controls
                 {
                     for (int i = CurrHistIndx+1; i < MaxHist; i++)
                     {
-                        sw.WriteLine(mtrid + "," + wmhist[i].dir.ToString() + "," + String.Format("{0:0.00}",wmhist[i].spd) + "," + String.Format("{0:0.00}",wmhist[i].aspd) + "," + wmhist[i].ut.ToString());
+                        sw.WriteLine(mtrid + "," + wmhist[i].dir.ToString() + "," + String.Format(CultureInfo.InvariantCulture, "{0:0.00}",wmhist[i].spd) + "," + String.Format(CultureInfo.InvariantCulture, "{0:0.00}",wmhist[i].aspd) + "," + wmhist[i].ut.ToString());
                     }
                 }
                 // With no samples (index -1), this loop writes nothing.
                 for (int i = 0; i <= CurrHistIndx; i++)
                 {
-                    sw.WriteLine(mtrid + "," + wmhist[i].dir.ToString() + "," + String.Format("{0:0.00}",wmhist[i].spd) + "," + String.Format("{0:0.00}",wmhist[i].aspd) + "," + wmhist[i].ut.ToString());
+                    sw.WriteLine(mtrid + "," + wmhist[i].dir.ToString() + "," + String.Format(CultureInfo.InvariantCulture, "{0:0.00}",wmhist[i].spd) + "," + String.Format(CultureInfo.InvariantCulture, "{0:0.00}",wmhist[i].aspd) + "," + wmhist[i].ut.ToString());
                 }
                 sw.Close();
             }

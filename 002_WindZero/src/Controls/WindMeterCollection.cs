@@ -438,24 +438,30 @@ namespace WindZero.Controls
         }
 
         /// <summary>
-        /// Directions are summed as plain numbers, so the average does not handle north wrap. For
-        /// example, 350 and 10 give 180. Each term is truncated to an integer before the division.
+        /// Each direction is taken the short way round from the first one, so 350 and 10 give 0,
+        /// not 180. Each term is truncated to an integer before the division.
         /// </summary>
         public int GetAvgDir()
         {
             int dir = 0;
             int avgdir;
             int count = 0;
+            int first = 0;
             for (int i = 0; i < MAX_MTR; i++)
             {
                 if (windmeters[i].Isactive && windmeters[i].Status)
                 {
-                    dir += (int)(windmeters[i].GetWindDir() * windmeters[i].GetWgtFactor());
+                    int d = (int)(windmeters[i].GetWindDir() * windmeters[i].GetWgtFactor());
+                    if (count == 0)
+                        first = d;
+                    else
+                        d = first + (d - first + 540) % 360 - 180;
+                    dir += d;
                     count++;
                 }
             }
             if (count > 0)
-                avgdir = dir / count;
+                avgdir = (dir / count + 360) % 360;
             else
                 avgdir = 0;
             return avgdir;
@@ -466,16 +472,22 @@ namespace WindZero.Controls
             int dir = 0;
             int avgdir;
             int count = 0;
+            int first = 0;
             for (int i = 0; i < MAX_MTR; i++)
             {
                 if (windmeters[i].Isactive && windmeters[i].Status)
                 {
-                    dir += (int)(windmeters[i].GetFilteredWindDir() * windmeters[i].GetWgtFactor());
+                    int d = (int)(windmeters[i].GetFilteredWindDir() * windmeters[i].GetWgtFactor());
+                    if (count == 0)
+                        first = d;
+                    else
+                        d = first + (d - first + 540) % 360 - 180;
+                    dir += d;
                     count++;
                 }
             }
             if (count > 0)
-                avgdir = dir / count;
+                avgdir = (dir / count + 360) % 360;
             else
                 avgdir = 0;
             return avgdir;

@@ -109,8 +109,8 @@ namespace WindZero.Services{
             }
         }
         /// <summary>
-        /// Returns false when no file exists for the slot. A file that cannot be read or parsed
-        /// throws here; it is not caught.
+        /// Returns false when no file exists for the slot, or when it cannot be read or parsed; the
+        /// slot then keeps what it held.
         /// </summary>
         public bool loadProfile(int ap){
             string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
@@ -118,11 +118,15 @@ namespace WindZero.Services{
             string fullPath = Path.Combine(appDataPath, fileName);
             if (!File.Exists(fullPath))
                 return false;
-            string jsonString = File.ReadAllText(fullPath);
-            JsonSerializerOptions options = new JsonSerializerOptions();
-            options.IncludeFields = true;
-            // The slot gets a new object. References taken earlier still point to the old one.
-            profileList[ap] = JsonSerializer.Deserialize<TrajectoryOptions>(jsonString, options);
+            try{
+                string jsonString = File.ReadAllText(fullPath);
+                JsonSerializerOptions options = new JsonSerializerOptions();
+                options.IncludeFields = true;
+                // The slot gets a new object. References taken earlier still point to the old one.
+                profileList[ap] = JsonSerializer.Deserialize<TrajectoryOptions>(jsonString, options);
+            }catch (Exception){
+                return false;
+            }
             return true;
         }
         public bool loadAllProfiles(){
@@ -167,11 +171,16 @@ namespace WindZero.Services{
             string fullPath = Path.Combine(appDataPath, fileName);
             if (!File.Exists(fullPath))
                 return false;
-            string jsonString = File.ReadAllText(fullPath);
-            JsonSerializerOptions options = new JsonSerializerOptions();
-            options.IncludeFields = true;
-            // The slot gets a new object, as with profiles.
-            targetList[ap] = JsonSerializer.Deserialize<Target>(jsonString, options);
+            try{
+                string jsonString = File.ReadAllText(fullPath);
+                JsonSerializerOptions options = new JsonSerializerOptions();
+                options.IncludeFields = true;
+                // The slot gets a new object, as with profiles; a file that cannot be read or
+                // parsed leaves the slot as it was.
+                targetList[ap] = JsonSerializer.Deserialize<Target>(jsonString, options);
+            }catch (Exception){
+                return false;
+            }
             return true;
         }
         public bool loadAllTargets(){
@@ -235,6 +244,8 @@ namespace WindZero.Services{
             if (options.range==0){
                 trajectory.dropMOA = 0;
                 trajectory.windMOA = 0;
+                trajectory.dropMils = 0;
+                trajectory.windMils = 0;
             }
             return trajectory;
         }
@@ -326,7 +337,7 @@ namespace WindZero.Services{
             double t_c = (temperature - 32) * 5.0 / 9;
             double t_k = t_c + 273.15;
             double exp = 7.5 * t_c / (t_c + 237.3);
-            double p_v = Math.Pow(61.078, exp) * relHumidity;
+            double p_v = 6.1078 * Math.Pow(10, exp) * relHumidity;
             return (pressure * 3386 - p_v) / (287.058 * t_k) + p_v / (461.495 * t_k);
         }
         /// <summary>
@@ -352,11 +363,11 @@ namespace WindZero.Services{
         
         }
         /// <summary>
-        /// Altitude in feet, estimated from station pressure in inHg against 29.92. 3.28 converts
-        /// meters to feet.
+        /// Altitude in feet, estimated from station pressure in inHg against 29.92 and the
+        /// temperature in °F converted to kelvin. 3.28 converts meters to feet.
         /// </summary>
         public double altFromPressureAndTemperature(double pressure, double temperature){
-            return 3.28*((Math.Pow(29.92/pressure,0.19022256039566293) - 1)*(temperature+273.15))/0.0065;
+            return 3.28*((Math.Pow(29.92/pressure,0.19022256039566293) - 1)*((temperature - 32) * 5.0 / 9 + 273.15))/0.0065;
         }
         /// <summary>
         /// Barometric formula: altitude in feet is converted to meters with 3.2808, and the
@@ -522,7 +533,7 @@ namespace WindZero.Services{
             // inches to feet.
             double currentDrop = 0.0f - scopeHeight / 12;
             double currentWindDrift = 0.0f;
-            double Y2 = 2;
+            double Y2 = 1;
             double spinDrift = 0;
             if (useSpinDrift)
             {
@@ -611,8 +622,8 @@ namespace WindZero.Services{
                 accelerationX = accelerationX2;
                 accelerationY = accelerationY2;
                 accelerationZ = accelerationZ2;
-                // Results are stored only on the step where Y2 equals range. Y2 starts at 2, so
-                // for a range below 2 nothing is stored and drop, wind, velocity and time stay 0.
+                // Results are stored only on the step where Y2, the yards covered, equals range.
+                // For a range below 1 nothing is stored and drop, wind, velocity and time stay 0.
                 if (Y2 == range)
                 {
                     

@@ -116,8 +116,10 @@ namespace WindZero.Services
                         btDevice = await bluetoothAdapter.ConnectToKnownDeviceAsync(btGuid, cparm, cts.Token);
                         if (btDevice.State == DeviceState.Connected)
                         {
-                            // Handlers are added on each successful connect and never removed, so
-                            // after several reconnects each disconnect runs them more than once.
+                            // Handlers are removed before they are added on each successful
+                            // connect, so each disconnect runs them once.
+                            bluetoothAdapter.DeviceDisconnected -= BluetoothAdapter_DeviceDisconnected;
+                            bluetoothAdapter.DeviceConnectionLost -= BluetoothAdapter_DeviceConnectionLost;
                             bluetoothAdapter.DeviceDisconnected += BluetoothAdapter_DeviceDisconnected;
                             bluetoothAdapter.DeviceConnectionLost += BluetoothAdapter_DeviceConnectionLost;
                             await StartBTUart(btDevice);
@@ -195,6 +197,8 @@ namespace WindZero.Services
                                 ConnectParameters cparm = new ConnectParameters(false, true);
                                 await bluetoothAdapter.ConnectToDeviceAsync(device, cparm);
                                 btDevice = device;
+                                bluetoothAdapter.DeviceDisconnected -= BluetoothAdapter_DeviceDisconnected;
+                                bluetoothAdapter.DeviceConnectionLost -= BluetoothAdapter_DeviceConnectionLost;
                                 bluetoothAdapter.DeviceDisconnected += BluetoothAdapter_DeviceDisconnected;
                                 bluetoothAdapter.DeviceConnectionLost += BluetoothAdapter_DeviceConnectionLost;
                                 await StartBTUart(device);
@@ -231,7 +235,7 @@ namespace WindZero.Services
         private void BluetoothAdapter_DeviceConnectionLost(object sender, DeviceErrorEventArgs e)
         {
             MessagingCenter.Send<BlueTooth, string>(this, "UpdConnectBtn", "Disconnected");
-            receiveCharacteristic.StopUpdatesAsync();
+            receiveCharacteristic?.StopUpdatesAsync();
             SetReconnectTimer();
         }
 
@@ -239,7 +243,7 @@ namespace WindZero.Services
         private void BluetoothAdapter_DeviceDisconnected(object sender, DeviceEventArgs e)
         {
             MessagingCenter.Send<BlueTooth, string>(this, "UpdConnectBtn", "Disconnected");
-            receiveCharacteristic.StopUpdatesAsync();
+            receiveCharacteristic?.StopUpdatesAsync();
             SetReconnectTimer();
         }
 
@@ -260,7 +264,8 @@ namespace WindZero.Services
 
         /// <summary>
         /// Looks up the UART service and receive characteristic and starts notifications; any
-        /// failure or a missing service resets the button to Connect.
+        /// failure or a missing service resets the button to Connect, and a failure is passed on
+        /// to the caller's failure path.
         /// </summary>
         private async Task StartBTUart(IDevice connectedDevice)
         {
@@ -331,6 +336,7 @@ namespace WindZero.Services
             catch
             {
                 MessagingCenter.Send<BlueTooth, string>(this, "UpdConnectBtn", "Connect");
+                throw;
             }
         }
 

@@ -10,6 +10,7 @@ namespace WindZero.Views
     public partial class ActiveMeters : ContentPage
     {
         private bool pageIsActive;
+        private int loopNumber;
         private WindMeterCollection wmc = new WindMeterCollection();
         private WindMeter[]         wm;
         /// <summary>
@@ -68,11 +69,13 @@ namespace WindZero.Views
 
         /// <summary>
         /// Refreshes the rows every two seconds for as long as the page is showing. Clearing
-        /// pageIsActive ends the loop at its next check, up to two seconds later.
+        /// pageIsActive, or a newer loop started when the page appears again, ends the loop at
+        /// its next check, up to two seconds later.
         /// </summary>
         private async Task AnimationLoop()
         {
-            while (pageIsActive)
+            int loop = ++loopNumber;
+            while (pageIsActive && loop == loopNumber)
             {                
                 UpdateData();
                 

@@ -33,6 +33,7 @@ namespace WindZero.Views
         BallisticsCalculator.TrajectoryOptions[] profiles;
         WindBarChart hchart;
         bool pageIsActive;
+        int loopNumber;
         /// <summary>
         /// While true, the handlers return at once, so code filling the boxes does not write back.
         /// </summary>
@@ -106,7 +107,9 @@ namespace WindZero.Views
 
         async Task AnimationLoop()
         {
-            while (pageIsActive)
+            // A newer loop, started when the page appears again, ends this one.
+            int loop = ++loopNumber;
+            while (pageIsActive && loop == loopNumber)
             {
                 drift = wmc.CalcWindDrift(du);
                 wmc.FindDriftMinMax(ref dmin, ref dmax);

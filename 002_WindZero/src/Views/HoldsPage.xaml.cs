@@ -79,6 +79,7 @@ namespace WindZero.Views
             var headingLine = new BoxView
             {
                 HeightRequest = 1,
+                VerticalOptions = LayoutOptions.Start,
                 Color = Color.LightGray
             };
             Grid.SetColumn(headingLine, 0);

@@ -90,7 +90,8 @@ namespace WindZero.Views
 		{
 			var entry = sender as Entry;
 			
-			wmc.SetWMRName(entry.Text.Trim());
+			entry.Text = entry.Text.Trim();
+			wmc.SetWMRName(entry.Text);
 
 			Xamarin.Essentials.Preferences.Set("WMReceiver ID", entry.Text);
 			Xamarin.Essentials.Preferences.Set("WMReceiver GUID", "1");

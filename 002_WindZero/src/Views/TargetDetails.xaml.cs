@@ -16,6 +16,7 @@ namespace WindZero.Views
     {
         WindZero.Controls.WindBarChart tchart;
         bool pageIsActive;
+        int loopNumber;
         WindZero.Controls.WindMeterCollection wmc = new WindMeterCollection();
         string[] tid;
         double[] dawspd;
@@ -323,8 +324,8 @@ namespace WindZero.Views
             WDrift.Text = "Wind Drift/" + wmc.GetUom();
             pageIsActive = true;
             tchart.UpdateBkgd();
-            // Started without awaiting; returning to the page starts a new loop, which relies on
-            // the previous one having already seen pageIsActive false.
+            // Started without awaiting; returning to the page starts a new loop, and an older
+            // loop still waiting ends at its next check.
             AnimationLoop();
         }
 
@@ -349,9 +350,10 @@ namespace WindZero.Views
         /// </summary>
         async Task AnimationLoop()
         {
-            // The loop ends only on the first check after OnDisappearing clears the flag, so a
-            // paint may still occur up to two seconds later.
-            while (pageIsActive)
+            // The loop ends on the first check after OnDisappearing clears the flag or a newer
+            // loop starts, so a paint may still occur up to two seconds later.
+            int loop = ++loopNumber;
+            while (pageIsActive && loop == loopNumber)
             {
                 TargetChrt.InvalidateSurface();
                 await Task.Delay(TimeSpan.FromSeconds(2));  // Check total drift changes every 2 sec
