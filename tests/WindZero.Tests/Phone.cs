@@ -93,7 +93,7 @@ namespace WindZero.Tests
         /// </summary>
         public int Pixels(string canvas, SKColor color)
         {
-            using (SKBitmap bitmap = SKBitmap.Decode(Path.Combine(Canvases, canvas + ".png")))
+            using (SKBitmap bitmap = Bitmap(canvas))
                 return bitmap.Pixels.Count(pixel => pixel == color);
         }
 
@@ -102,7 +102,7 @@ namespace WindZero.Tests
         /// </summary>
         public SKColor[] LeftColumns(string canvas, int width)
         {
-            using (SKBitmap bitmap = SKBitmap.Decode(Path.Combine(Canvases, canvas + ".png")))
+            using (SKBitmap bitmap = Bitmap(canvas))
                 return Enumerable.Range(0, bitmap.Height).SelectMany(y => Enumerable.Range(0, width).Select(x => bitmap.GetPixel(x, y))).ToArray();
         }
 
