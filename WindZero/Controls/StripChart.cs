@@ -77,8 +77,8 @@ namespace WindZero.Controls
             chrthgt = info.Height - tpmrgn - btmrgn;
             // Half the plot width; each scroll moves the older half right by this amount.
             xstep = chrtwid / 2;
-            chrtUL.X = (float)lftmrgn;
-            chrtUL.Y = (float)tpmrgn;
+            chrtUL.X = lftmrgn;
+            chrtUL.Y = tpmrgn;
 
             if (cnvshgt < 250)
                 textsize = 18;
@@ -92,7 +92,7 @@ namespace WindZero.Controls
             paint.Style = SKPaintStyle.Fill;
             paint.Color = SKColors.WhiteSmoke;
             paint.StrokeWidth = 3;
-            paint.TextSize = (float)textsize;
+            paint.TextSize = textsize;
 
 			bmchrt = new SKBitmap(chrtwid, chrthgt+btmrgn, false);
   			bmcanvas = new SKCanvas(bmchrt);
@@ -113,7 +113,7 @@ namespace WindZero.Controls
       
             canvas.DrawBitmap(bmchrt, chrtUL.X, chrtUL.Y);
 
-            last_umin = System.DateTime.Now.Minute;
+            last_umin = DateTime.Now.Minute;
            
             init = true;
         }
@@ -148,7 +148,7 @@ namespace WindZero.Controls
         {
             paint.Color = SKColors.White;
             paint.Style = SKPaintStyle.Fill;
-            paint.TextSize = (float)textsize;
+            paint.TextSize = textsize;
             scanvas.DrawRect(0, 0, lftmrgn, cnvshgt, paint);
             scanvas.DrawRect(0, 0, cnvswid, tpmrgn, paint);
             paint.Color = SKColors.SteelBlue;
@@ -235,7 +235,7 @@ namespace WindZero.Controls
             paint.Style = SKPaintStyle.Stroke;
             paint.StrokeWidth = 2;
             SKRect src, dst;
-            System.DateTime date1 = System.DateTime.Now;
+            DateTime date1 = DateTime.Now;
             int xx;
             // Minutes since the last time mark, wrapped across the hour: 58 to 1 gives 3.
             xx = date1.Minute - last_umin;
@@ -250,7 +250,7 @@ namespace WindZero.Controls
                 string tmstr = date1.ToString("H:mm");
                 paint.Color = SKColors.SteelBlue;
                 paint.IsStroke = false;
-                paint.TextSize = (float)textsize;
+                paint.TextSize = textsize;
                 bmcanvas.DrawText(tmstr, xpos + 5, chrthgt + 22, paint);
                 last_umin = date1.Minute;
                 time_updated = true;

@@ -68,7 +68,7 @@ namespace WindZero.Controls
             nmrkrs = nm;
         }
 
-        public void Init(SkiaSharp.SKImageInfo i)
+        public void Init(SKImageInfo i)
         {
             DisplayInfo info = DeviceDisplay.MainDisplayInfo;
             swidth = info.Width;
@@ -80,10 +80,10 @@ namespace WindZero.Controls
             chrtUL.X = sidemrgn;
             chrtUL.Y = tpmrgn;
 
-            chrtcntr.X = (Single)(chrtwid / 2 + sidemrgn);
+            chrtcntr.X = chrtwid / 2 + sidemrgn;
             // Centre is computed in integer pixels, so an odd chart width or height drops the half
             // pixel; the marker paths are built around this X.
-            chrtcntr.Y = (Single)(chrthgt / 2) + tpmrgn;
+            chrtcntr.Y = chrthgt / 2 + tpmrgn;
 
             // Rows split the chart height evenly; e.g. height 400 with 4 markers gives 100 pixel
             // rows, and a row's centre is its top plus half the spacing.
@@ -216,7 +216,7 @@ namespace WindZero.Controls
 
             // The label band spans the full canvas width, side margins included, and sits just
             // below the chart.
-            SKRect lbl = new SKRect(0, chrtUL.Y + chrthgt, (Single)(chrtwid + sidemrgn + sidemrgn), chrtUL.Y + chrthgt + btmrgn);
+            SKRect lbl = new SKRect(0, chrtUL.Y + chrthgt, chrtwid + sidemrgn + sidemrgn, chrtUL.Y + chrthgt + btmrgn);
             paint.Color = SKColors.White;
             canvas.DrawRect(lbl, paint);
 
@@ -244,7 +244,7 @@ namespace WindZero.Controls
             paint.TextSize = 24;
             paint.StrokeWidth = 2;
             paint.IsStroke = false;
-            r = new SkiaSharp.SKRect();
+            r = new SKRect();
             // ymax is an int, so the one-decimal format always prints ".0" at the outer ends; the
             // half-scale labels can show ".5".
             txt = string.Format("{0:0.0}", ymax) + " L";
@@ -435,7 +435,7 @@ namespace WindZero.Controls
                     {
                         s = " ";
                     }
-                    x = new SkiaSharp.SKRect();
+                    x = new SKRect();
                     paint.TextSize = (Int32)(mrkrtext * 0.75);
                     paint.MeasureText(mid[i], ref x);
                     // Text Y values are relative to the row, because the canvas is still

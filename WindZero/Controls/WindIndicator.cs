@@ -47,7 +47,7 @@ namespace WindZero.Controls
 
         public void Init(Int32 cw, Int32 ch)
         {
-            bounds = new SkiaSharp.SKRect();
+            bounds = new SKRect();
 
             DisplayInfo info = DeviceDisplay.MainDisplayInfo;
             swidth = info.Width;
@@ -97,13 +97,13 @@ namespace WindZero.Controls
             // The needle is a triangle with its tip at the bottom and its base at the top, so
             // rotating by the wind direction points the wide end toward where the wind is coming
             // from.
-            x[0].X = (Single)center.X;
-            x[0].Y = (Single)(center.Y + drad);
+            x[0].X = center.X;
+            x[0].Y = center.Y + drad;
             x[3] = x[0];
             x[1].X = center.X + needlewid;
-            x[1].Y = (Single)center.Y - drad;
+            x[1].Y = center.Y - drad;
             x[2].X = center.X - needlewid;
-            x[2].Y = (Single)center.Y - drad;
+            x[2].Y = center.Y - drad;
 
             tp = new SKPath();
             tp.FillType = SKPathFillType.EvenOdd;
@@ -169,23 +169,23 @@ namespace WindZero.Controls
 
             paint.Style = SKPaintStyle.Fill;
             paint.Color = SKColors.WhiteSmoke;
-            canvas.DrawCircle((float)center.X, (Single)center.Y, rad, paint);
+            canvas.DrawCircle(center.X, center.Y, rad, paint);
 
             paint.Style = SKPaintStyle.Stroke;
             paint.StrokeWidth = 3;
             paint.Color = SKColors.SteelBlue;
-            canvas.DrawCircle((float)center.X, (Single)center.Y, rad, paint);
+            canvas.DrawCircle(center.X, center.Y, rad, paint);
 
 
             for (Int32 i = 0; i < 360; i = i + 30)
             {
                 // Degrees to radians; tick marks every 30 degrees run outward from the rim by half
                 // the margin.
-                angle = (double)i * 0.01745329; ;
+                angle = i * 0.01745329;
                 angle = Math.Sin(angle);
                 cx = (Single)(center.X + angle * rad);
                 cxx = (Single)(center.X + angle * (rad + mrg / 2));
-                angle = Math.Cos((double)i * 0.01745329);
+                angle = Math.Cos(i * 0.01745329);
                 cy = (Single)(center.Y - angle * rad);
                 cyy = (Single)(center.Y - angle * (rad + mrg / 2));
                 canvas.DrawLine(cx, cy, cxx, cyy, paint);
@@ -221,14 +221,14 @@ namespace WindZero.Controls
 
             wpaint.Color = sclr;
             wpaint.Style = SKPaintStyle.StrokeAndFill;
-            wpaint.TextSize = (Single)textsize;
+            wpaint.TextSize = textsize;
 
             Single x_pos, y_pos;
             string txt;
 
             txt = windspd.ToString("F1");
             wpaint.MeasureText(txt, ref bounds);
-            wpaint.TextSize = (Single)textsize;
+            wpaint.TextSize = textsize;
             wpaint.StrokeWidth = 1;
 
             wpaint.Color = SKColors.White;
@@ -241,14 +241,14 @@ namespace WindZero.Controls
             wpaint.IsStroke = false;
             wpaint.Color = sclr;
             wpaint.MeasureText(txt, ref bounds);
-            wpaint.TextSize = (Single)textsize;
-            x_pos = (Single)(wid - mrg / 2 - bounds.Width - 3);
+            wpaint.TextSize = textsize;
+            x_pos = wid - mrg / 2 - bounds.Width - 3;
             y_pos = hgt - mrg / 2;
             canvas.DrawText(txt, x_pos, y_pos, wpaint);
 
             wpaint.Color = sclr;
             wpaint.Style = SKPaintStyle.StrokeAndFill;
-            wpaint.TextSize = (Single)textsize;
+            wpaint.TextSize = textsize;
             // Positive crosswind is labelled R and negative L; exactly zero shows no side.
             if (awindspd > 0)
             {
@@ -263,19 +263,19 @@ namespace WindZero.Controls
                 txt = "0.0";
             }
             wpaint.MeasureText(txt, ref bounds);
-            wpaint.TextSize = (Single)textsize;
+            wpaint.TextSize = textsize;
             wpaint.StrokeWidth = 1;
 
             wpaint.Color = SKColors.White;
-            canvas.DrawRect(wid - mrg / 2 - oldaspd.Width - 3, (Single)(mrg / 3), oldaspd.Width + 1, oldaspd.Height + 1, wpaint);
+            canvas.DrawRect(wid - mrg / 2 - oldaspd.Width - 3, mrg / 3, oldaspd.Width + 1, oldaspd.Height + 1, wpaint);
 
             oldaspd = bounds;
 
             wpaint.IsStroke = false;
             wpaint.Color = sclr;
             wpaint.MeasureText(txt, ref bounds);
-            wpaint.TextSize = (Single)textsize;
-            x_pos = (Single)(wid - mrg / 2 - bounds.Width - 3);
+            wpaint.TextSize = textsize;
+            x_pos = wid - mrg / 2 - bounds.Width - 3;
             y_pos = bounds.Height + mrg / 3;
             canvas.DrawText(txt, x_pos, y_pos, wpaint);
 
@@ -298,8 +298,8 @@ namespace WindZero.Controls
             wpaint.IsStroke = false;
             wpaint.Color = sclr;
             wpaint.MeasureText(txt, ref bounds);
-            x_pos = (Single)(mrg / 2);
-            y_pos = (Single)(hgt - mrg / 2);
+            x_pos = mrg / 2;
+            y_pos = hgt - mrg / 2;
             canvas.DrawText(txt, x_pos, y_pos, wpaint);
 
             Int32 aa = canvas.Save();
@@ -315,7 +315,7 @@ namespace WindZero.Controls
             {
                 wpaint.Color = SKColors.WhiteSmoke;
                 wpaint.StrokeWidth = 10;
-                wpaint.Style = SkiaSharp.SKPaintStyle.StrokeAndFill;
+                wpaint.Style = SKPaintStyle.StrokeAndFill;
                 wpaint.StrokeJoin = SKStrokeJoin.Round;
 
 
@@ -342,19 +342,19 @@ namespace WindZero.Controls
             // the new one; on the first call (owindir -1) it has not been turned.
             canvas.RotateDegrees(windir - Math.Max(owindir, 0), center.X, center.Y);
 
-            wpaint.Style = SkiaSharp.SKPaintStyle.Stroke;
+            wpaint.Style = SKPaintStyle.Stroke;
             canvas.DrawPath(tp, wpaint);
 
             // The clip stays in the rotated frame, so the filled part grows from the needle's base
             // toward its tip.
             canvas.ClipRect(clip, SKClipOperation.Intersect, false);
-            wpaint.Style = SkiaSharp.SKPaintStyle.StrokeAndFill;
+            wpaint.Style = SKPaintStyle.StrokeAndFill;
             canvas.DrawPath(tp, wpaint);
 
             wpaint.StrokeWidth = 1;
             // A hatch pattern drawn inside the needle marks the crosswind size over the speed
             // fill.
-            SKPathEffect p = SkiaSharp.SKPathEffect.Create2DLine(2, SKMatrix.MakeScale(4, 4));
+            SKPathEffect p = SKPathEffect.Create2DLine(2, SKMatrix.MakeScale(4, 4));
             wpaint.PathEffect = p;
             wpaint.Color = SKColors.White;
 

@@ -65,7 +65,7 @@ namespace WindZero.Controls
         /// older samples and not defaults.
         /// </summary>
         private bool WrapHistIndx;
-        public WindMeter.wmPoint[] wmhist = new WindMeter.wmPoint[MaxHist];
+        public wmPoint[] wmhist = new wmPoint[MaxHist];
         
         public struct wmPoint
         {
@@ -117,7 +117,7 @@ namespace WindZero.Controls
             // The crosswind uses the raw offset direction and raw speed, not the smoothed ones.
             // 0.01745329 is pi/180, so 90 degrees gives the full wind speed and 270 gives it
             // negated.
-            double xv = Math.Sin((double)wd * 0.01745329) * wv;
+            double xv = Math.Sin(wd * 0.01745329) * wv;
             xwindspd = data_filter * xv + (1 - data_filter) * xwindspd;
             
             fxwindspd = filter * xv + (1 - filter) * fxwindspd;

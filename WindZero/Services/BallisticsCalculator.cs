@@ -262,8 +262,8 @@ namespace WindZero.Services{
             public double bulletLength = 1.588;
             public double bulletWeight = 215;
             public double bc = 0.350;
-            public int dragCurve = (int)7;
-            public double gunElevationAngleMinutes = (double)0.0;
+            public int dragCurve = 7;
+            public double gunElevationAngleMinutes = 0.0;
             public double lookAngle;
             public double angle;
             public double humidity = 50;

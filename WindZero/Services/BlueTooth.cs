@@ -107,7 +107,7 @@ namespace WindZero.Services
                 try
                 {
                     // The 10 second token bounds only the connect-by-id call.
-                    CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds((double)10));
+                    CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(10));
                     // An existing link that is still connected or connecting is left alone and
                     // reported as connected.
                     if(( btDevice==null) || (btDevice.State == DeviceState.Disconnected))
@@ -375,7 +375,7 @@ namespace WindZero.Services
                 MessagingCenter.Send<BlueTooth,string>(this, "UpdStatusLbl", valstr);
                 return;
 			}
-            Utime = System.DateTime.Now;
+            Utime = DateTime.Now;
             if (receivedData[0] == 0x24)
             {
                 valstr = Encoding.Default.GetString(receivedData, 1, (ckploc-1));  
@@ -485,7 +485,7 @@ namespace WindZero.Services
                 MessagingCenter.Send<BlueTooth, string>(this, "UpdStatusLbl", valstr);
                 return;
             }
-            Utime = System.DateTime.Now;
+            Utime = DateTime.Now;
 
             if (receivedData[0] == 0x23)  //#
             {
@@ -502,10 +502,10 @@ namespace WindZero.Services
                 byte spare3 = receivedData[11];
                 string meterID_str = meterID.ToString();
                 // Speed is sent as hundredths, e.g. 5325 is 53.25 before conversion.
-                double wind_speed = wmc.ConvertWindSpeed((double)wspd/100.0);  //sent as 5,325 assume mph
+                double wind_speed = wmc.ConvertWindSpeed(wspd/100.0);  //sent as 5,325 assume mph
                 // Battery byte 37 gives 3.7 V.
-                double batt_v = (double)vbatt / 10.0;
-                int idx = (int)meterID;
+                double batt_v = vbatt / 10.0;
+                int idx = meterID;
                 idx = wmc.FindMeter(meterID_str);//idx=-1 not found
                 if (idx >= 0)
                 {
@@ -552,7 +552,7 @@ namespace WindZero.Services
                 // Speed is taken as tenths of a metre per second; 0.22369 = 2.2369/10 turns it
                 // into mph, e.g. 100 gives 22.369.
                 wind_speed *= 0.22369;
-                Utime = System.DateTime.Now;
+                Utime = DateTime.Now;
                 int idx = wmc.FindMeter(meterID); //idx=-1 not found
                 if (idx >= 0)
                 {

@@ -14,10 +14,10 @@ namespace WindZero.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TargetDetails : ContentPage
     {
-        WindZero.Controls.WindBarChart tchart;
+        WindBarChart tchart;
         bool pageIsActive;
         int loopNumber;
-        WindZero.Controls.WindMeterCollection wmc = new WindMeterCollection();
+        WindMeterCollection wmc = new WindMeterCollection();
         string[] tid;
         double[] dawspd;
         double[] fdrift;
@@ -29,15 +29,15 @@ namespace WindZero.Views
         int drange = 15;
         const int MAX_TARGETS = 6;
 
-        WindZero.Models.TargetList tlist;
+        TargetList tlist;
 
         public TargetDetails()
         {
             InitializeComponent();
             // One chart slot per target; the six marker colours below index slots 0–5 and must
             // match MAX_TARGETS.
-            tchart = new WindZero.Controls.WindBarChart(MAX_TARGETS);
-            tlist = new WindZero.Models.TargetList();
+            tchart = new WindBarChart(MAX_TARGETS);
+            tlist = new TargetList();
             tchart.mrkrclr[0] = SKColors.Red;
             tchart.mrkrclr[1] = SKColors.Green;
             tchart.mrkrclr[2] = SKColors.Blue;
@@ -381,7 +381,7 @@ namespace WindZero.Views
                 // summed wind and target directions times filtered speed as the crosswind
                 // component. Example: dir 30, target direction 60, speed 10 gives sin(90°)·10 =
                 // 10.
-                xcmp = Math.Sin(((double)(dir + tlist.Targets[i].Direction)) * 0.01745329) * fltspd; // pease dir in degs to xwind comp
+                xcmp = Math.Sin((dir + tlist.Targets[i].Direction) * 0.01745329) * fltspd; // pease dir in degs to xwind comp
                 // The crosswind component scales by the per-unit Wdrift entered by the user, and
                 // spin drift is added after scaling, so spin is independent of wind speed.
                 drift[i] = (float)(xcmp * tlist.Targets[i].Wdrift) + tlist.Targets[i].Sdrift;    // get new wdrift including spin drift
