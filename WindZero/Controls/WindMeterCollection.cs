@@ -219,7 +219,7 @@ namespace WindZero.Controls
         
         public void ClearWMRGuid()
         {
-            wmr_guid = new Guid("00000000-0000-0000-0000-000000000000");
+            wmr_guid = Guid.Empty;
         }         
         
         public void SetWindDrift(float n)

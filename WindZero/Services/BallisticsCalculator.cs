@@ -9,7 +9,7 @@ namespace WindZero.Services{
     /// the same list.
     /// </summary>
     public class BallisticsCalculator{
-        private const double PI = 3.141592653589793;
+        private const double PI = Math.PI;
         private const double E = 2.71828;
         private const double GRAVITY = 32.174;
         private const double EARTH_ROTATION_RATE = 0.00007292;

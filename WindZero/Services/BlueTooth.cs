@@ -39,7 +39,7 @@ namespace WindZero.Services
     {
         private readonly IAdapter bluetoothAdapter;
         private string btName = "WMR1";
-        private Guid zeroGuid = new Guid("00000000-0000-0000-0000-000000000000");
+        private Guid zeroGuid = Guid.Empty;
         private Guid btGuid;
         private List<IDevice> gattDevices = new List<IDevice>();
         /// <summary>

@@ -55,7 +55,7 @@ namespace WindZero.Views
             InitializeComponent();
 			Routing.RegisterRoute("meterdetails", typeof(MeterDetails));
 
-			wi = new WindIndicator[3];
+			wi = new WindIndicator[MAX_MTR];
 				wi[0] = new WindIndicator();
 				wi[1] = new WindIndicator();
 				wi[2] = new WindIndicator();
