@@ -363,29 +363,26 @@ namespace WindZero.Views
 				//into the chart bitmaps
 				else
 				{
-					// Array names are swapped against their contents here (wdval holds speed,
-					// appspdval holds direction); the pairing with the charts below is what
-					// matters.
-					double[] wdval = new double[wmc.GetMaxWindMeterCount()];
+					double[] wsval = new double[wmc.GetMaxWindMeterCount()];
 					// One extra slot for the average crosswind, matching the fourth crosswind
 					// chart line.
-					double[] wsval = new double[wmc.GetMaxWindMeterCount()+1];
-					double[] appspdval = new double[wmc.GetMaxWindMeterCount()];
+					double[] appspdval = new double[wmc.GetMaxWindMeterCount()+1];
+					double[] wdval = new double[wmc.GetMaxWindMeterCount()];
 					bool[] mtronoff = new bool[wmc.GetMaxWindMeterCount()+1];
 					for(int i=0; i<wmc.GetMaxWindMeterCount(); i++)
                     {
-						wdval[i] = wm[i].GetFilteredWindSpeedDbl();
-						wsval[i] = wm[i].GetAppWindSpeedDbl();
-						appspdval[i] = wm[i].GetWindDir();
+						wsval[i] = wm[i].GetFilteredWindSpeedDbl();
+						appspdval[i] = wm[i].GetAppWindSpeedDbl();
+						wdval[i] = wm[i].GetWindDir();
 						mtronoff[i] = wm[i].Isactive;
 					}
                     //Add in the avg crosswind
-                    wsval[3] = wmc.GetAvgXwindSpeed();
+                    appspdval[3] = wmc.GetAvgXwindSpeed();
                     // The average line is always drawn, independent of which meters are active.
                     mtronoff[3] = true;
-					wd.UpdateChartBitmap(appspdval, mtronoff);
-					ws.UpdateChartBitmap(wdval, mtronoff);
-					wa.UpdateChartBitmap(wsval, mtronoff);
+					wd.UpdateChartBitmap(wdval, mtronoff);
+					ws.UpdateChartBitmap(wsval, mtronoff);
+					wa.UpdateChartBitmap(appspdval, mtronoff);
 				}
                 DateTime currtime = DateTime.Now;
                 DateTime wmtime;
