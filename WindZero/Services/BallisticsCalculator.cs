@@ -522,8 +522,8 @@ namespace WindZero.Services{
                 double s = Math.Sin(degToRad(lookAngle));
                 groundVelocity = GRAVITY * s;
             }
-            double timeStep = 1.0f;
-            double totalTime = timeStep * 3;
+            double rangeStep = 1.0f;
+            double stepFeet = rangeStep * 3;
             double currentRange = 0.0;
             double currentTime = 0.0f;
             double currentXVelocity = v0 * Math.Cos(gunElevationAngle);
@@ -533,13 +533,13 @@ namespace WindZero.Services{
             // inches to feet.
             double currentDrop = 0.0f - scopeHeight / 12;
             double currentWindDrift = 0.0f;
-            double Y2 = 1;
+            double yards = 1;
             double spinDrift = 0;
             if (useSpinDrift)
             {
                 // Spin drift is added as a fixed change in sideways velocity every step. Its sign
                 // is opposite to twistDirection.
-                spinDrift = -twistDirection * (0.5349 * sg + 0.642) * timeStep;
+                spinDrift = -twistDirection * (0.5349 * sg + 0.642) * rangeStep;
             }
             double kCost = -2.08551E-04 * densityRatio / bc;
             double magV = Math.Sqrt(Math.Pow(currentXVelocity - velocityWindX, 2) + Math.Pow(currentYVelocity, 2) + Math.Pow(currentZVelocity - velocityWindZ, 2));
@@ -556,7 +556,7 @@ namespace WindZero.Services{
             double accelerationY = kaccel * currentYVelocity - gravity / currentXVelocity;
             double accelerationZ = kaccel * (currentZVelocity - velocityWindZ);
             int winds = 0;
-            // Each step advances one yard of range. currentRange counts yards, while totalTime is
+            // Each step advances one yard of range. currentRange counts yards, while stepFeet is
             // the matching 3 ft used as the integration step, so drop and drift build up in feet.
             while (currentRange < range)
             {
@@ -574,13 +574,13 @@ namespace WindZero.Services{
                     velocityWindX = 22f * (velocityY) / (15);
                 }
                 // The height used for density is rebuilt each yard from range and look angle.
-                double elevation = currentRange * Math.Sin(degToRad(lookAngle)) * totalTime + currentDrop;
+                double elevation = currentRange * Math.Sin(degToRad(lookAngle)) * stepFeet + currentDrop;
                 densityRatio = pressureAtAlt(elevation, actualDensity, temperature) / standardDensity;
                 kCost = -2.08551E-04 * densityRatio / bc;
-                currentRange += timeStep;
-                double currentXVelocity2 = currentXVelocity + accelerationX * totalTime;
-                double currentYVelocity2 = currentYVelocity + accelerationY * totalTime;
-                double currentZVelocity2 = currentZVelocity + accelerationZ * totalTime + spinDrift;
+                currentRange += rangeStep;
+                double currentXVelocity2 = currentXVelocity + accelerationX * stepFeet;
+                double currentYVelocity2 = currentYVelocity + accelerationY * stepFeet;
+                double currentZVelocity2 = currentZVelocity + accelerationZ * stepFeet + spinDrift;
                 magV = Math.Sqrt(Math.Pow(currentXVelocity2 - velocityWindX, 2) + Math.Pow(currentYVelocity2, 2) + Math.Pow(currentZVelocity2 - velocityWindZ, 2));
                 int loop = 0;
                 double loopEpsilon = 0.00001;
@@ -588,8 +588,7 @@ namespace WindZero.Services{
                 double accelerationX2, accelerationY2, accelerationZ2;
                 // Predictor-corrector loop: the accelerations at the start and end of the step are
                 // averaged, and this is repeated until speed changes by less than 1 part in
-                // 100000. The loop runs at most 10 passes, a limit taken from the value of
-                // maxProfiles.
+                // 100000. The loop runs at most 10 passes.
                 do
                 {
                     ++loop;
@@ -602,47 +601,46 @@ namespace WindZero.Services{
                     accelerationX2 = km * (currentXVelocity2 - velocityWindX) - groundVelocity / currentXVelocity2;
                     accelerationY2 = km * currentYVelocity2 - gravity / currentXVelocity2;
                     accelerationZ2 = km * (currentZVelocity2 - velocityWindZ) + velocityZ / currentXVelocity2;
-                    currentXVelocity2 = currentXVelocity + 0.5f * (accelerationX + accelerationX2) * totalTime;
-                    currentYVelocity2 = currentYVelocity + 0.5f * (accelerationY + accelerationY2) * totalTime;
-                    currentZVelocity2 = currentZVelocity + 0.5f * (accelerationZ + accelerationZ2) * totalTime;
+                    currentXVelocity2 = currentXVelocity + 0.5f * (accelerationX + accelerationX2) * stepFeet;
+                    currentYVelocity2 = currentYVelocity + 0.5f * (accelerationY + accelerationY2) * stepFeet;
+                    currentZVelocity2 = currentZVelocity + 0.5f * (accelerationZ + accelerationZ2) * stepFeet;
 
                     magV = Math.Sqrt(Math.Pow(currentXVelocity2 - velocityWindX, 2) + Math.Pow(currentYVelocity2, 2) + Math.Pow(currentZVelocity2 - velocityWindZ, 2));
                     loopVariance = Math.Abs((magV - LastMagV) / magV);
-                }while (loop<maxProfiles && loopVariance>loopEpsilon);
+                }while (loop<10 && loopVariance>loopEpsilon);
                 // Drop and drift are integrated over x: the average slope vy/vx over the step is
                 // multiplied by the 3 ft step.
-                currentDrop += (currentYVelocity + currentYVelocity2) / (currentXVelocity + currentXVelocity2) * totalTime;
-                currentWindDrift += (currentZVelocity + currentZVelocity2) / (currentXVelocity + currentXVelocity2) * totalTime;
+                currentDrop += (currentYVelocity + currentYVelocity2) / (currentXVelocity + currentXVelocity2) * stepFeet;
+                currentWindDrift += (currentZVelocity + currentZVelocity2) / (currentXVelocity + currentXVelocity2) * stepFeet;
                 // Time for the step is 3 ft divided by the average forward speed. For example, at
                 // about 2800 fps this adds about 0.00107 s.
-                currentTime += 2.0f * totalTime / (currentXVelocity + currentXVelocity2);
+                currentTime += 2.0f * stepFeet / (currentXVelocity + currentXVelocity2);
                 currentXVelocity = currentXVelocity2;
                 currentYVelocity = currentYVelocity2;
                 currentZVelocity = currentZVelocity2;
                 accelerationX = accelerationX2;
                 accelerationY = accelerationY2;
                 accelerationZ = accelerationZ2;
-                // Results are stored only on the step where Y2, the yards covered, equals range.
+                // Results are stored only on the step where the yards covered equal range.
                 // For a range below 1 nothing is stored and drop, wind, velocity and time stay 0.
-                if (Y2 == range)
+                if (yards == range)
                 {
                     
-                    aTrajectory.range = (int)Y2;
+                    aTrajectory.range = (int)yards;
                     aTrajectory.drop = currentDrop * 12;
                     aTrajectory.wind = currentWindDrift * 12;
                     aTrajectory.velocity = Math.Sqrt(currentXVelocity * currentXVelocity + currentYVelocity * currentYVelocity + currentZVelocity * currentZVelocity);
                     aTrajectory.time = currentTime;
                 }
-                Y2 += timeStep;
+                yards += rangeStep;
             }
-            // This holds velocity squared.
-            double rangeSqr = aTrajectory.velocity * aTrajectory.velocity;
+            double velocitySqr = aTrajectory.velocity * aTrajectory.velocity;
             double energy = 0;
             if (bulletWeight != 0)
             {
                 // Energy in ft-lbf from fps and grains: 450240 is 7000 gr/lb × 2 × 32.16. Example:
                 // 2800 fps with 215 gr gives about 3744 ft-lbf.
-                energy = rangeSqr * bulletWeight / 450240;
+                energy = velocitySqr * bulletWeight / 450240;
             }
             aTrajectory.energy = energy;
             double aerodynamicJump = 0;
