@@ -505,8 +505,7 @@ namespace WindZero.Services
                 double wind_speed = wmc.ConvertWindSpeed(wspd/100.0);  //sent as 5,325 assume mph
                 // Battery byte 37 gives 3.7 V.
                 double batt_v = vbatt / 10.0;
-                int idx = meterID;
-                idx = wmc.FindMeter(meterID_str);//idx=-1 not found
+                int idx = wmc.FindMeter(meterID_str);//idx=-1 not found
                 if (idx >= 0)
                 {
                     windmtr[idx].Isactive = true;
